@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using CefSharp;
 using CefSharp.Handler;
 using Desktop.WebViewHandlers;
-using NuGet;
 
 namespace Desktop
 {

@@ -17,6 +17,9 @@ using WebSocketSharp.Net;
 
 namespace Desktop
 {
+    public delegate void WebSocketMessageDelegate(WebSocketController sender, byte[] data);
+    public delegate void WebSocketConnectionDelegate(WebSocketController sender, bool connected);
+
     public class WebSocketController
     {
         private const int ReconnectPeriodMs = 20000;

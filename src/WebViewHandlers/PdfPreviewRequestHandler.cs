@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CefSharp;
 using CefSharp.Handler;
-using Microsoft.AppCenter.Analytics;
 
 namespace Desktop.WebViewHandlers
 {
