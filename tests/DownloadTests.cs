@@ -44,7 +44,7 @@ namespace Desktop.Tests
                 var window = App.Until(() => App.OnUiThread(() => Application.OpenForms.OfType<DownloadWindow>().FirstOrDefault()));
                 App.Until(() => App.OnUiThread(() => window.Controls[0].Text.StartsWith("Saved to ") ? window : null));
                 Assert.Equal(content, File.ReadAllBytes(path));
-                App.OnUiThread(() => { window.Close(); return window; });
+                window.Invoke((Action)window.Close);
                 await serving;
             }
             finally
