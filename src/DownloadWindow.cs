@@ -23,10 +23,11 @@ namespace Desktop
         public DownloadWindow(string url)
         {
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
-            var path = Path.Combine(folder, Uri.UnescapeDataString(new Uri(url).Segments.Last()));
+            var name = Uri.UnescapeDataString(new Uri(url).Segments.Last());
+            var path = Path.Combine(folder, name);
             Text = Localization._("Download");
             ClientSize = new System.Drawing.Size(400, 80);
-            _status.Text = Localization.Format(Localization._("Downloading %(name)s"), new { name = Path.GetFileName(path) });
+            _status.Text = Localization.Format(Localization._("Downloading %(name)s"), new { name });
             Controls.Add(_status);
             Load += async (sender, args) =>
             {
