@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using CefSharp;
@@ -24,6 +26,18 @@ namespace Desktop.Tests
         });
 
         public static MainWindow Window => Started.Value;
+
+        /// <summary>
+        /// A loopback port that is free now, for a server that a test starts.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public static T OnUiThread<T>(Func<T> func) => (T)Window.Invoke(func);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -17,10 +16,7 @@ namespace Desktop.Tests
         [Fact]
         public async Task BlobUrlIsCancelledAndDownloadedIntoDownloads()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var apiBaseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-            probe.Stop();
+            var apiBaseUrl = $"http://127.0.0.1:{App.FreePort()}";
             var name = $"report-{Guid.NewGuid():N}.txt";
             var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", name);
             var content = Encoding.UTF8.GetBytes("blob content");

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using WebSocketSharpServer::WebSocketSharp.Server;
 using Xunit;
@@ -44,10 +43,7 @@ namespace Desktop.Tests
         [Fact]
         public void LinkConnectsDeliversReconnectsAndStops()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = App.FreePort();
             var server = new WebSocketServer(IPAddress.Loopback, port);
             server.AddWebSocketService<Session>("/socket");
             server.Start();
