@@ -25,6 +25,7 @@ namespace Desktop
             NativeWindow window = new NativeWindow();
             window.AssignHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
             IoUtils.OpenLink(window, e.Uri.ToString());
+            window.ReleaseHandle();
         }
     }
 }

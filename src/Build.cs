@@ -67,16 +67,16 @@ namespace Desktop
             StringBuilder sb = new StringBuilder("");
 
             try {
-                ManagementClass mc = new ManagementClass("Win32_ComputerSystem");
-                ManagementObjectCollection moc = mc.GetInstances();
-
-                if (moc.Count != 0) {
-                    foreach(ManagementObject mo in mc.GetInstances()) {
-                        foreach (var s in strings) {
-                            var prop = "";
-                            try { prop = mo[s].ToString(); }
-                            catch(Exception) { prop = "error"; }
-                            sb.Append($" {s}: '{prop}'");
+                using (ManagementClass mc = new ManagementClass("Win32_ComputerSystem"))
+                using (ManagementObjectCollection moc = mc.GetInstances()) {
+                    if (moc.Count != 0) {
+                        foreach(ManagementObject mo in moc) using (mo) {
+                            foreach (var s in strings) {
+                                var prop = "";
+                                try { prop = mo[s].ToString(); }
+                                catch(Exception) { prop = "error"; }
+                                sb.Append($" {s}: '{prop}'");
+                            }
                         }
                     }
                 }

@@ -140,7 +140,7 @@ namespace Desktop
                     var serializer = new XmlSerializer(typeof(string));
                     serializer.Serialize(memoryStream, hostMessage);
                     memoryStream.Position = 0;
-                    var result = memoryStream.GetBuffer();
+                    var result = memoryStream.ToArray();
                     File.WriteAllBytes(ProtoFilePath(), result);
                 }
                 catch (Exception ex)

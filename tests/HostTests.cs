@@ -98,6 +98,7 @@ namespace Desktop.Tests
         {
             var bytes = Encoding.UTF8.GetBytes("{\"web_base_url\": \"https://web.proto.test\"}");
             Host.Instance.SaveProto(Convert.ToBase64String(bytes));
+            Assert.EndsWith("</string>", File.ReadAllText(Host.ProtoFilePath()), StringComparison.Ordinal);
             Assert.Equal(bytes, Host.HostData);
 
             Host.Instance.ProtoHost = Proto;
