@@ -32,22 +32,22 @@ namespace Desktop
 
         public static void Info(string message, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
         {
-            ApplicationBridge.Log(1, filePath, lineNumber, functionName, message);
+            ApplicationBridge.Log((int)Level.Info, filePath, lineNumber, functionName, message);
         }
 
         public static void Warn(string message, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
         {
-            ApplicationBridge.Log(2, filePath, lineNumber, functionName, message);
+            ApplicationBridge.Log((int)Level.Warn, filePath, lineNumber, functionName, message);
         }
 
         public static void Error(string message, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
         {
-            ApplicationBridge.Log(3, filePath, lineNumber, functionName, message);
+            ApplicationBridge.Log((int)Level.Error, filePath, lineNumber, functionName, message);
         }
 
         public static void Data(string message, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
         {
-            ApplicationBridge.Log(0, filePath, lineNumber, functionName, message);
+            ApplicationBridge.Log((int)Level.Data, filePath, lineNumber, functionName, message);
         }
 
         public static void NoCommit(string message, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
@@ -62,7 +62,7 @@ namespace Desktop
             // The raw exception is tracked, but the logged text comes from the wrapper's ToString,
             // which includes the inner exception.
             e = new NonFatalException(e);
-            ApplicationBridge.Log(3, filePath, lineNumber, functionName, "Exception: " + e);
+            ApplicationBridge.Log((int)Level.Error, filePath, lineNumber, functionName, "Exception: " + e);
         }
         /// <summary>
         /// This overload is chosen when the argument's static type is already NonFatalException, so
@@ -71,7 +71,7 @@ namespace Desktop
         public static void Exception(NonFatalException e, [CallerMemberName] string functionName = "", [CallerFilePath] string filePath = "", [CallerLineNumber] int lineNumber = 0)
         {
             Crashes.TrackError(e);
-            ApplicationBridge.Log(3, filePath, lineNumber, functionName, "Exception: " + e);
+            ApplicationBridge.Log((int)Level.Error, filePath, lineNumber, functionName, "Exception: " + e);
         }
     }
 }
