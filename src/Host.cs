@@ -30,7 +30,7 @@ namespace Desktop
         /// Static, so one lock guards both the instance field behind ProtoHost and the static file
         /// access in HostData, SaveProto and ClearProto.
         /// </summary>
-        private static readonly object key = new object();
+        private static readonly object ProtoLock = new object();
         /// <summary>
         /// Read once when the type initializes; a change to the setting takes effect only after a
         /// restart.
@@ -52,11 +52,11 @@ namespace Desktop
         {
             get
             {
-                lock (key) { return _protoHost; }
+                lock (ProtoLock) { return _protoHost; }
             }
             set
             {
-                lock (key) { _protoHost = value; }
+                lock (ProtoLock) { _protoHost = value; }
             }
         }
 
@@ -68,7 +68,7 @@ namespace Desktop
             // file.
             get
             {
-                lock (key)
+                lock (ProtoLock)
                 {
                     try
                     {
@@ -76,9 +76,9 @@ namespace Desktop
                         var path = ProtoFilePath();
                         if (File.Exists(path))
                         {
-                            var decompressed = File.ReadAllBytes(path);
+                            var fileBytes = File.ReadAllBytes(path);
                             var serializer = new XmlSerializer(typeof(string));
-                            using (var stream = new MemoryStream(decompressed))
+                            using (var stream = new MemoryStream(fileBytes))
                             {
                                 var base64 = (string)serializer.Deserialize(stream);
                                 var data = Convert.FromBase64String(base64);
@@ -131,7 +131,7 @@ namespace Desktop
         /// </summary>
         public void SaveProto(string hostMessage)
         {
-            lock (key)
+            lock (ProtoLock)
             {
                 try
                 {
@@ -156,7 +156,7 @@ namespace Desktop
         /// </summary>
         public void ClearProto()
         {
-            lock (key)
+            lock (ProtoLock)
             {
                 _protoHost = null;
                 File.Delete(ProtoFilePath());
