@@ -81,8 +81,7 @@ namespace Desktop
                             using (var stream = new MemoryStream(fileBytes))
                             {
                                 var base64 = (string)serializer.Deserialize(stream);
-                                var data = Convert.FromBase64String(base64);
-                                return data;
+                                return Convert.FromBase64String(base64);
                             }
                         }
                         return null;
@@ -140,8 +139,7 @@ namespace Desktop
                     var serializer = new XmlSerializer(typeof(string));
                     serializer.Serialize(memoryStream, hostMessage);
                     memoryStream.Position = 0;
-                    var result = memoryStream.ToArray();
-                    File.WriteAllBytes(ProtoFilePath(), result);
+                    File.WriteAllBytes(ProtoFilePath(), memoryStream.ToArray());
                 }
                 catch (Exception ex)
                 {
@@ -333,10 +331,10 @@ namespace Desktop
                         {
                             return "quipelements.com";
                         }
-                        return string.Format("{0}", LocalElementsHost);
+                        return LocalElementsHost;
 
                     case HostType.HostLocal:
-                        return string.Format("{0}", LocalElementsHost);
+                        return LocalElementsHost;
 
                     case HostType.HostProto:
                         return Instance.ProtoHost["elements_base_host"];
@@ -367,7 +365,7 @@ namespace Desktop
                         return "https://staging.jaltetra.com";
 
                     case HostType.HostLocal:
-                        return string.Format("{0}", Localhost);
+                        return Localhost;
 
                     case HostType.HostProto:
                         return Instance.ProtoHost["web_base_url"];
@@ -399,7 +397,7 @@ namespace Desktop
                         return "https://api-staging.jaltetra.com";
 
                     case HostType.HostLocal:
-                        return string.Format("{0}", LocalApiHost);
+                        return LocalApiHost;
 
                     case HostType.HostProto:
                         return Instance.ProtoHost["api_base_url"];
@@ -426,7 +424,7 @@ namespace Desktop
                         return "https://jaltetra-cdn.com";
 
                     case HostType.HostLocal:
-                        return string.Format("{0}", LocalS3Host);
+                        return LocalS3Host;
 
                     case HostType.HostProto:
                         return Instance.ProtoHost["cdn_base_url"];
